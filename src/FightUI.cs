@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class FightUI : UIRoot
+{
+    private void Start()
+    {
+    }
+
+    private void Update()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GoodsInfo : MonoBehaviour
+{
+    public long Id;
+    public GoodsType Type;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Identity : MonoBehaviour
+{
+    public long uid;
+   public bool IsLocalPlayer => MonoSingleton<CacheSvc>.Instance.UId == uid;
+}

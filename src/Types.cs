@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum NodeType
+{
+    Walk,
+    Stop,
+}
+public enum GoodsType
+{
+    Weapon,
+}
