@@ -14,7 +14,7 @@ public class MonsterController : MonoBehaviour
     }
 
     
-    private void FixUpdate()
+    private void FixedUpdate()
     {
         if (currentState != null)
         {

@@ -23,6 +23,19 @@ public class NetSvc : SvcRoot<NetSvc>
 
     private Dictionary<CMD, System.Action<Msg>> msgHandleDic = null;
 
+    public override void Init()
+    {
+        base.Init();
+        msgPackQueue = new Queue<Msg>();
+        msgHandleDic = new Dictionary<CMD, System.Action<Msg>>();
+        KCPTool.ColorLogFunc = KCPColorLog;
+        client = new KCPNet<ClientSession, Msg>();
+        client.StartAsClient(ip, port);
+        checkTask = client.ConnectServer(100, 5000);
+        AddMsgHandle(CMD.RspPing, RspPing);
+        AddMsgHandle(CMD.RspClientState, RspClientState);
+    }
+
     public bool? IsConnected
     {
         get { return client?.clientSession?.IsConnected(); }
@@ -234,5 +247,6 @@ public class NetSvc : SvcRoot<NetSvc>
                 MonoSingleton<FightSys>.Instance.ReconnectSyncRole(rsp.roomFightState.roleStateArr,rsp.roomFightState.weaponObjectArr, rsp.roomFightState.monsterStateArr);
             }
         }
+        cacheSvc.ClientState = stateEnum;
     }
 }

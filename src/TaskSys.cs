@@ -22,7 +22,7 @@ public class TaskSys : SysRoot<TaskSys>
         TaskListUpdated?.Invoke();
     }
 
-    public void TaskChange(long uid, string description, bool isCompleted)
+    public void TaskChange(long uid, string description, bool isCompleted = true)
     {
         netSvc.SendMsg(new Msg
         {
