@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Host;
@@ -27,17 +27,17 @@ public class World : IDisposable
     public readonly GameServer Server;
     public readonly int Port = FreePort(SocketType.Dgram, ProtocolType.Udp);
     public readonly int HttpPort = FreePort(SocketType.Stream, ProtocolType.Tcp);
-    public readonly List<string> Logs = new List<string>();
+    public readonly ConcurrentQueue<string> Logs = new ConcurrentQueue<string>();
     public string TextBeforeServer;
     static int accounts;
 
     public World()
     {
-        Application.logMessageReceived += (condition, stackTrace, type) => Logs.Add(condition);
+        Application.logMessageReceived += (condition, stackTrace, type) => Logs.Enqueue(condition);
         PlayerPrefs.FilePath = System.IO.Path.GetTempFileName();
         Scenes.Register(new Settings { ServerPort = Port, HttpPort = HttpPort });
         SceneManager.LoadScene("MainScene");
-        Player.Run(6);
+        Player.RunUntil(() => Logged("Connect Server Failed,Retry..."), 10);
         TextBeforeServer = Text("MainUI/text");
         Server = new GameServer(Port, HttpPort) { ConfirmSeconds = 3, FightSpawnDelay = 0.3f };
         Server.Start();
@@ -85,7 +85,7 @@ public class World : IDisposable
 
     public bool Logged(string text)
     {
-        return Logs.Exists(l => l.Contains(text));
+        return Logs.Any(l => l.Contains(text));
     }
 
     /// <summary>Registers a new account through RegUI and returns its name; the client is on LoginUI.</summary>
@@ -170,6 +170,17 @@ public class Peer : KCPSession<Msg>
         net.StartAsClient("127.0.0.1", world.Port);
         Assert.True(net.ConnectServer(100, 5000).Result);
         return net;
+    }
+
+    /// <summary>Registers, logs in and creates a role for this peer; returns its uid.</summary>
+    public long Account(string name, int roleId = 2)
+    {
+        Ask(new Msg { cmd = CMD.ReqReg, reqReg = new ReqReg { Username = name, Password = "pw" } }, CMD.RspReg);
+        Msg login = Ask(new Msg { cmd = CMD.ReqLogin, reqLogin = new ReqLogin { username = name, password = "pw" } }, CMD.RspLogin);
+        long uid = login.rspLogin.uid;
+        var role = new ReqCreateRole { uid = uid, roleId = roleId, roleName = "role_" + name, head = "" };
+        Ask(new Msg { cmd = CMD.ReqCreateRole, reqCreateRole = role }, CMD.RspCreateRole);
+        return uid;
     }
 
     /// <summary>Sends a message and waits (running the client's frames) for a reply of that command.</summary>

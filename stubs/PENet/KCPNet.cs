@@ -174,7 +174,7 @@ namespace PENet
                     break;
                 }
                 Send(new byte[] { KCPTool.Hello }, serverEP);
-                await Task.Delay(interval);
+                await Task.Delay(interval).ConfigureAwait(false);
             }
             KCPTool.Log(KCPLogColor.Red, $"Connect to {serverEP} failed.");
             return false;
