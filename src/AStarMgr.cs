@@ -144,7 +144,7 @@ public class AStarMgr : MonoBehaviour
         List<AStarNode> aStarNodes;
         if (FindPath(startPos, endPos, out aStarNodes) == 0)
         {
-            target = aStarNodes[0].worldPos;
+            target = aStarNodes[Math.Min(1, aStarNodes.Count - 1)].worldPos;
             return true;
         }
 

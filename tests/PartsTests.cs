@@ -76,9 +76,9 @@ public class PartsTests
             Assert.Equal((-14.5f, -9.5f, true), ((float)nodes[0][0]["x"], (float)nodes[0][0]["y"], (bool)nodes[0][0]["canWalk"]));
             Assert.Equal((0.5f, 1.5f, false), ((float)nodes[15][11]["x"], (float)nodes[15][11]["y"], (bool)nodes[15][11]["canWalk"]));
 
-            // The path around the wall starts at the start point itself (FindPath sets its first node there).
+            // The first point is the step after the start, a walkable neighbour on the way round the wall.
             Assert.True(aStar.GetFirstPos(new Vector2(-5, 1), new Vector2(5, 1), out Vector2 first));
-            Assert.Equal(new Vector2(-5, 1), first);
+            Assert.Equal(new Vector2(-3.5f, 0.5f), first);
             Assert.False(aStar.GetFirstPos(new Vector2(-5, 1), new Vector2(0, 1), out first));
         }
         finally
