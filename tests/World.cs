@@ -60,6 +60,7 @@ public class World : IDisposable
     {
         string output = Device.Execute($"{line} GameRoot/Canvas/{path} {rest}".Trim());
         Assert.DoesNotContain("no object", output ?? "");
+        Assert.DoesNotContain("not shown", output ?? "");
         Player.Frame();
     }
 
@@ -81,6 +82,7 @@ public class World : IDisposable
     public void Wait(Func<bool> condition, float seconds = 5)
     {
         Assert.True(Player.RunUntil(condition, seconds));
+        Player.Frame();
     }
 
     public bool Logged(string text)
