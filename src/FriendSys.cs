@@ -18,6 +18,7 @@ public class FriendSys : SysRoot<FriendSys>
 		{
 			this.ColorLog(PEUtils.LogColor.Cyan, "暂时无好友");
 			cacheSvc.friendsList = new Friends[0]; // 初始化为空数组
+			FriendsListUpdated?.Invoke();
 			return;
 		}
 

@@ -15,11 +15,6 @@ public class NotSys : SysRoot<NotSys>
 
 	private void RspGetFriendRequests(Msg msg)
 	{
-		if (msg.rspGetFriendRequests.FriendRequests.Count == 0)
-		{
-			return;
-		}
-
 		cacheSvc.FriendRequests = msg.rspGetFriendRequests.FriendRequests;
         // 调用事件通知其他对象
         FriendsNotListUpdated?.Invoke();
