@@ -34,7 +34,7 @@ public class SocialTests : IDisposable
     [Fact]
     public void FriendsAddByUidShowAvatarsAndOpenTheMenu()
     {
-        NewPlayer();
+        world.NewPlayer();
         var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 7, 8, 9 }), "file", "a.jpg" } };
         var post = new HttpClient().PostAsync($"http://127.0.0.1:{world.HttpPort}/api/file/uploadimage", form);
         Peer pal = Pal(out long b, post.Result.Content.ReadAsStringAsync().Result);
@@ -65,7 +65,7 @@ public class SocialTests : IDisposable
     [Fact]
     public void RequestsAcceptedAndRejectedThenAFreshFriendList()
     {
-        NewPlayer();
+        world.NewPlayer();
         long a = Me;
         Peer pal1 = Pal(out long b), pal2 = Pal(out long c);
         Add(pal1, b, a);
@@ -160,7 +160,7 @@ public class SocialTests : IDisposable
     [Fact]
     public void FriendAndRequestListsFollowEmptyReplies()
     {
-        NewPlayer();
+        world.NewPlayer();
         Peer pal = Friend(out long b, Me);
         Click("LobbyUI/btn_friend");
         world.Wait(() => Texts(FriendList, "uid") == b.ToString());
@@ -172,28 +172,16 @@ public class SocialTests : IDisposable
         Add(pal, b, Me);
         Click("FriendUI/btn_request");
         world.Wait(() => Texts(Notes, "uid") == b.ToString());
-        NewPlayer();
+        world.NewPlayer();
         Click("LobbyUI/btn_friend");
         Click("FriendUI/btn_request");
         world.Wait(() => !Items(Notes).Any(), 2);
     }
 
-    // world.NewPlayer() once the state asked 1 s after connecting is answered (before the first ping), and with
-    // CreateRoleUI and LobbyUI started: World.Wait returns before their Start.
-    void NewPlayer()
-    {
-        world.Wait(() => world.Logged("ping:"));
-        world.ToLogin();
-        MonoSingleton<UIMgr>.Instance.SwitchUI<CreateRoleUI>();
-        Player.Frame();
-        world.NewPlayer();
-        Player.Frame();
-    }
-
     // A new player whose "每日登录" the stand-in marked done: 100 coins.
     void Rewarded()
     {
-        NewPlayer();
+        world.NewPlayer();
         Peer p = Connect();
         p.SendMsg(new Msg { cmd = CMD.SndTaskChange, taskChange = new TaskChange { UId = Me, description = "每日登录", isCompleted = true } });
         Assert.Equal(100, p.Ask(new Msg { cmd = CMD.ReqBag, reqBag = new ReqBag { UId = Me } }, CMD.ReqGetBag).rspBag.bag.GoldCoinsNum);
@@ -216,7 +204,7 @@ public class SocialTests : IDisposable
     // A new player a in the chat with a friend b who said something.
     Peer ChatWith(string said, out long a, out long b)
     {
-        NewPlayer();
+        world.NewPlayer();
         a = Me;
         Peer pal = Friend(out b, a);
         Say(pal, b, a, said);
@@ -226,7 +214,10 @@ public class SocialTests : IDisposable
 
     void OpenChat(long friend, string history)
     {
-        Click("LobbyUI/btn_friend");
+        if (!world.Shown("FriendUI"))
+        {
+            Click("LobbyUI/btn_friend");
+        }
         world.Wait(() => Texts(FriendList, "uid") == friend.ToString());
         Click(FriendList + "/FriendItem(Clone)", "right");
         Click(Menu + "/ChatBtn");

@@ -34,13 +34,15 @@ public class World : IDisposable
     public World()
     {
         Application.logMessageReceived += (condition, stackTrace, type) => Logs.Enqueue(condition);
-        PlayerPrefs.FilePath = System.IO.Path.GetTempFileName();
+        PlayerPrefs.FilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
         Scenes.Register(new Settings { ServerPort = Port, HttpPort = HttpPort });
         SceneManager.LoadScene("MainScene");
         Player.RunUntil(() => Logged("Connect Server Failed,Retry..."), 10);
         TextBeforeServer = Text("MainUI/text");
         Server = new GameServer(Port, HttpPort) { ConfirmSeconds = 3, FightSpawnDelay = 0.3f };
         Server.Start();
+        // The client asks its state a second after connecting, with its first ping: after that a login is left alone.
+        Player.RunUntil(() => Logged("ping:"), 15);
     }
 
     public void Dispose()
@@ -136,7 +138,7 @@ public class World : IDisposable
         {
             Do("click", "LobbyUI/btn_logout");
         }
-        if (!Shown("LoginUI"))
+        else if (!Shown("LoginUI"))
         {
             MonoSingleton<UIMgr>.Instance.SwitchUI<LoginUI>();
         }

@@ -155,7 +155,7 @@ namespace UnityEngine
                 if (loaded != FilePath)
                 {
                     loaded = FilePath;
-                    data = File.Exists(FilePath) && new FileInfo(FilePath).Length > 0 ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+                    data = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
                 }
                 return data;
             }
