@@ -48,7 +48,7 @@ public class FightMgr : MonoBehaviour
         weaponDic = new Dictionary<long, GameObject>();
         monsterDic = new Dictionary<long, GameObject>();
         bulletDic = new Dictionary<long, GameObject>();  // 初始化子弹字典
-        bulletPool = new ObjectPool<Bullet>(bulletPrefab.GetComponent<Bullet>(), 10, transform); // 初始化子弹池，子弹随FightMgr跨场景保留
+        bulletPool = new ObjectPool<Bullet>(bulletPrefab.GetComponent<Bullet>(), 10, transform); // 初始化子弹池
 
     }
 
