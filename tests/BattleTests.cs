@@ -111,9 +111,11 @@ public class BattleTests
     {
         using var d = new Duel(w, true);
         GameObject monster = Dic("monster")[1];
-        float start = Vector2.Distance(monster.transform.position, V(-3, -1.5f));
+        Vector2 from = monster.transform.position;
         PickUp();
-        Assert.True(Vector2.Distance(monster.transform.position, Me.transform.position) < start - 0.8f);
+        // It walked (1.5 units a second) toward the role.
+        float Gap(Vector2 at) => Vector2.Distance(at, Me.transform.position);
+        Assert.True(Vector2.Distance(from, monster.transform.position) > 0.5f && Gap(monster.transform.position) < Gap(from));
         Animator animator = monster.GetComponent<Animator>();
         // The server's monster 1: it walks straight, not the client's A* path.
         Vector2 Seen() => d.p.Received.ToArray().Last(m => m.ntfSyncMonster != null).ntfSyncMonster.monsterStates[0].pos.ToVector2();

@@ -24,8 +24,6 @@ sealed class Duel : IDisposable
     public Duel(World w, bool fight = false)
     {
         this.w = w;
-        // The client asks its state 1 s after connecting, with the first ping: a room would be restored.
-        w.Wait(() => w.Logged("ping:"), 10);
         p = Connect();
         name += w.Port;
         Account(name, 1);
@@ -33,7 +31,6 @@ sealed class Duel : IDisposable
         w.ToLogin();
         w.Login(name);
         w.Wait(() => w.Shown("LobbyUI"));
-        Player.Frame();
         if (fight)
         {
             Fight();
