@@ -62,10 +62,8 @@ namespace Server
         public void Start()
         {
             net = new KCPNet<ServerSession, Msg>();
-            ServerSession.Latest = this;
-            ServerSession.Starting.Value = this;
+            ServerSession.Current = this;
             net.StartAsServer("127.0.0.1", udpPort);
-            ServerSession.Starting.Value = null;
             StartHttp();
             timer = new Timer(Tick, null, 100, 100);
         }

@@ -1,6 +1,5 @@
 // Stand-in of the game server: one client's session, handing its messages to the GameServer that started the listener.
 using System;
-using System.Threading;
 using PENet;
 using Protocol;
 
@@ -8,16 +7,14 @@ namespace Server
 {
     public class ServerSession : KCPSession<Msg>
     {
-        // Set around StartAsServer: the listener's thread inherits it, so each session finds its own server
-        // even when several servers run in one process.
-        internal static readonly AsyncLocal<GameServer> Starting = new AsyncLocal<GameServer>();
-        internal static GameServer Latest;
+        // The server that started the listener (one a process).
+        internal static GameServer Current;
 
         private GameServer server;
 
         protected override void OnConnected()
         {
-            server = Starting.Value ?? Latest;
+            server = Current;
         }
 
         protected override void OnDisConnected()
