@@ -113,8 +113,8 @@ public class AStarMgr : MonoBehaviour
 
     public AStarNode GetFromPos(Vector2 pos)
     {
-        float xPercent = (pos.x + mapW / 2) / mapW;
-        float yPercent = (pos.y + mapH / 2) / mapH;
+        float xPercent = (pos.x - transform.position.x + mapW / 2) / (mapW * m_NodeDiameter);
+        float yPercent = (pos.y - transform.position.y + mapH / 2) / (mapH * m_NodeDiameter);
 
         xPercent = Math.Clamp(xPercent, 0f, 1f);
         yPercent = Math.Clamp(yPercent, 0f, 1f);
@@ -228,12 +228,12 @@ public class AStarMgr : MonoBehaviour
         {
             ///探查x、y坐标位置的周围节点是否需要存入容器中
             FindNearlyNodeToOpenList(start.x - 1, start.y - 1, 1.4f, start, end);
-            FindNearlyNodeToOpenList(start.x, start.y - 1, 1.4f, start, end);
+            FindNearlyNodeToOpenList(start.x, start.y - 1, 1f, start, end);
             FindNearlyNodeToOpenList(start.x + 1, start.y - 1, 1.4f, start, end);
-            FindNearlyNodeToOpenList(start.x - 1, start.y, 1.4f, start, end);
-            FindNearlyNodeToOpenList(start.x + 1, start.y, 1.4f, start, end);
+            FindNearlyNodeToOpenList(start.x - 1, start.y, 1f, start, end);
+            FindNearlyNodeToOpenList(start.x + 1, start.y, 1f, start, end);
             FindNearlyNodeToOpenList(start.x - 1, start.y + 1, 1.4f, start, end);
-            FindNearlyNodeToOpenList(start.x, start.y + 1, 1.4f, start, end);
+            FindNearlyNodeToOpenList(start.x, start.y + 1, 1f, start, end);
             FindNearlyNodeToOpenList(start.x + 1, start.y + 1, 1.4f, start, end);
             //因为容器里没有数据，说明无法得到对应的路径
             if (this.openList.Count == 0)
@@ -267,8 +267,8 @@ public class AStarMgr : MonoBehaviour
         path.Reverse();
 
         //修正一下
-        path[0].worldPos = startPos;
-        path[path.Count - 1].worldPos = endPos;
+        path[0] = new AStarNode(path[0].x, path[0].y, NodeType.Walk, startPos);
+        path[path.Count - 1] = new AStarNode(path[path.Count - 1].x, path[path.Count - 1].y, NodeType.Walk, endPos);
 
         return 0;
     }

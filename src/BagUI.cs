@@ -65,6 +65,7 @@ public class BagUI : UIRoot
 		{
 			Destroy(child.gameObject);
 		}
+		contentTransform.DetachChildren();
 
 		// 检查 cacheSvc 和 cacheSvc.bag 是否为空
 		if (cacheSvc == null)

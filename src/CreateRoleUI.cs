@@ -75,7 +75,7 @@ public class CreateRoleUI : UIRoot
         OpenFileName ofn = new OpenFileName();
         ofn.structSize = Marshal.SizeOf(ofn);
         ofn.filter = "图片文件\0*.jpg;";
-        ofn.file = new string(new char[64]);
+        ofn.file = new string(new char[260]);
         ofn.maxFile = ofn.file.Length;
         ofn.fileTitle = new string(new char[64]);
         ofn.maxFileTitle = ofn.fileTitle.Length;

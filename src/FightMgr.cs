@@ -171,7 +171,8 @@ public class FightMgr : MonoBehaviour
             }
             else
             {
-                SpawnMonster(monsterObject);
+                SpawnMonster(monsterObjects);
+                break;
             }
         }
     }
@@ -260,7 +261,7 @@ public class FightMgr : MonoBehaviour
     public RoleState GetRoleSelf()
     {
         roleDic.TryGetValue(MonoSingleton<CacheSvc>.Instance.UId, out GameObject roleObject);
-        return roleObject.GetComponent<RoleState>();
+        return roleObject == null ? null : UI.GetComponent<Roleinfor>().RoleState;
     }
 
     public void RemoveBullet(Bullet bulletEntity)

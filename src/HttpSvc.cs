@@ -32,7 +32,7 @@ public class HttpSvc : SvcRoot<HttpSvc>
         var form = new WWWForm();
         form.AddBinaryData("file", bytes, fileName);
 
-        var request = UnityWebRequest.Post(host + uploadImageUrl, form);
+        using var request = UnityWebRequest.Post(host + uploadImageUrl, form);
         request.SendWebRequest();
 
         while (!request.isDone)
@@ -59,7 +59,7 @@ public class HttpSvc : SvcRoot<HttpSvc>
 
     private IEnumerator downloadTask(string fileName, Action<float> onDownloadProgress, Action<Texture2D> onSuccess, Action<string> onFailed)
     {
-        var request = UnityWebRequestTexture.GetTexture(host + "head/" + fileName);
+        using var request = UnityWebRequestTexture.GetTexture(host + "head/" + fileName);
 
         request.SendWebRequest();
 

@@ -2,7 +2,7 @@
  * Drives the local player's character. Each physics step reads the movement axes, sets the body's
  * velocity and the Run flag, then sends position, move direction and aim point to the server. Each
  * frame aims the weapon at the mouse, fires it, and asks the server for a weapon whose trigger the
- * character overlaps. Remote copies of the role return early from movement, aiming and firing. The
+ * character overlaps. Remote copies of the role skip movement, aiming, firing and the pickup. The
  * held weapon changes only through EquipWeapon, which loads the weapon's prefab under weaponRoot
  * and hands it the server's WeaponObject.
  */
@@ -89,7 +89,7 @@ public class RoleController : MonoBehaviour
 
     private void Update()
     {
-        if (Input.GetKeyDown(KeyCode.E) && weapon != null)
+        if (identity.IsLocalPlayer && Input.GetKeyDown(KeyCode.E) && weapon != null)
         {
             // Only sends a request carrying the ground item's id. The character is not changed
             // here.

@@ -15,7 +15,7 @@ public class Roleinfor : MonoBehaviour
     [SerializeField] RawImage RoleImage;
     [SerializeField] Text name;
     [SerializeField] Text intergral;
-    RoleState RoleState;
+    public RoleState RoleState;
     public bool change = true;
 
     public void Init(RoleState roleState)

@@ -2,8 +2,8 @@
  * Moves a server-controlled monster along an A* path on the client. Sync stores the latest state
  * and, unless the monster is already within 0.5 units of the state's endPos, asks AStarMgr for a
  * path there. FixedUpdate then walks that path point by point at 1.5 units per second, facing the
- * way it travels and setting Run. ChangeAni plays the hit or death animation. Once the state is
- * Death, FixedUpdate stops moving the monster.
+ * way it travels and setting Run, which it clears once the path is walked. ChangeAni plays the hit
+ * or death animation. Once the state is Death, FixedUpdate stops moving the monster.
  */
 using Assets.Scripts._01Commd;
 using System.Collections.Generic;
@@ -92,6 +92,10 @@ public class SyncMonster : MonoBehaviour
                 }
             }
 
+        }
+        else
+        {
+            animator.SetBool("Run", false);
         }
 
     }

@@ -30,7 +30,7 @@ public class AccountTests
         world.Do("click", "CreateRoleUI/btn_role3");
         world.Do("type", "CreateRoleUI/panel/inputField_roleName", "hero_" + name);
         byte[] jpg = Guid.NewGuid().ToByteArray();
-        string path = $"/tmp/head_{world.Port}.jpg";
+        string path = $"/tmp/head_{world.Port}_{new string('a', 64)}.jpg";
         File.WriteAllBytes(path, jpg);
         setenv("COMDLG32_PICK", path, 1);
         try
@@ -123,7 +123,7 @@ public class AccountTests
 
     void IsRed()
     {
-        Color c = Message().color; // its alpha may be lowered by the fade of an earlier message
+        Color c = Message().color;
         Assert.Equal((1f, 0f, 0f), (c.r, c.g, c.b));
     }
 

@@ -55,6 +55,7 @@ public class BattleTests
         Assert.Equal(3, Dic("weapon").Count);
         Assert.Same(Me.transform, Player.Find("FightMgr/camera").GetComponent<Cinemachine.CinemachineVirtualCamera>().Follow);
         Assert.Equal((Cache.User.RoleName, "0", 1f), (Info<Text>("name").text, Info<Text>("intergral").text, Info<Image>("hp").fillAmount));
+        Assert.Equal(Cache.UId, FightMgr.Instance.GetRoleSelf().uid);
 
         Dev("axis 1 0");
         w.Wait(() => Me.transform.position.x > -2);
@@ -69,6 +70,12 @@ public class BattleTests
     {
         using var d = new Duel(w, true);
         GameObject ground = Dic("weapon")[1];
+        // The other role on ground weapon 2: E asks only for what the own role stands on.
+        d.Send(CMD.SndRoleState, 0, 3, -2);
+        w.Wait(() => Dic("role")[d.peerUid].GetComponent<RoleController>().weapon != null);
+        Dev("key E");
+        Player.Run(0.5f);
+        Assert.True(Dic("weapon").ContainsKey(2) && Me.GetComponent<RoleController>().currentWeaponGO == null);
         PickUp();
         Transform shot = Me.transform.Find("weaponRoot").GetChild(0);
         Assert.StartsWith("Shot0", shot.gameObject.name);
@@ -143,17 +150,19 @@ public class BattleTests
         Assert.False(Player.Find("FightUImgr/GameExit").activeSelf);
         d.Exit();
         Assert.Empty(Dic("role"));
+        Assert.Null(FightMgr.Instance.GetRoleSelf());
         d.Fight();
         Assert.Equal(2, Dic("role").Count);
     }
 
-    // AStarMgr.Instance: 10 x 10 unit nodes around (0, 0) on a wall from (0, -3) to (0, 3), read by Awake.
-    static AStarMgr Grid()
+    // AStarMgr.Instance: 10 x 10 nodes (unit ones around (0, 0)) on a wall from (x, -3) to (x, 3), read by Awake.
+    static AStarMgr Grid(float x = 0, float radius = 0.5f)
     {
         var wall = new GameObject("TestGrid") { layer = 8 };
+        wall.transform.position = new Vector3(x, 0, 0);
         wall.AddComponent<BoxCollider>().size = new Vector3(1, 6, 1);
         AStarMgr grid = wall.AddComponent<AStarMgr>();
-        grid.m_NodeRadius = 0.5f;
+        grid.m_NodeRadius = radius;
         grid.mapW = grid.mapH = 10;
         grid.layerMask = 1 << 8;
         grid.Awake();
@@ -164,22 +173,28 @@ public class BattleTests
     public void FindPathBlockedSamePointAndAroundAWall()
     {
         AStarMgr grid = Grid();
+        Vector2 center = grid.GetFromPos(V(-3, 0)).worldPos;
         Assert.Equal(-1, grid.FindPath(V(0, 0), V(3, 0), out _));
         Assert.Equal(-1, grid.FindPath(V(-3, 0), V(0, 1), out _));
         Assert.Equal(-3, grid.FindPath(V(3, 2), V(3, 2), out _));
         Assert.Equal(0, grid.FindPath(V(-3, 0), V(3, 0), out List<AStarNode> path));
+        Assert.Equal(center, grid.GetFromPos(V(-3, 0)).worldPos);
         UnityEngine.Object.Destroy(grid.gameObject);
         Assert.Equal((V(-3, 0), V(3, 0)), (path[0].worldPos, path[^1].worldPos));
         Assert.All(path, n => Assert.Equal(NodeType.Walk, n.type));
         Assert.Contains(path, n => Math.Abs(n.worldPos.y) > 3);
+        // Away from the origin, on nodes of 2 units, a point still finds the node under it.
+        AStarMgr moved = Grid(10, 1);
+        Assert.Equal(NodeType.Stop, moved.GetFromPos(V(10, 0)).type);
+        UnityEngine.Object.Destroy(moved.gameObject);
     }
 
     [Fact]
     public void SyncMonsterReplacesPathOnlyForANewEnd()
     {
         AStarMgr grid = Grid();
-        grid.gameObject.AddComponent<Animator>();
-        SyncMonster monster = grid.gameObject.AddComponent<SyncMonster>();
+        Animator animator = new GameObject("TestMonster").AddComponent<Animator>();
+        SyncMonster monster = animator.gameObject.AddComponent<SyncMonster>();
         MonsterState State(float x, float y) => new MonsterState { pos = new NetVector2(-3, 0), endPos = new NetVector2(x, y) };
         List<Vector2> Path() => (List<Vector2>)Field(monster, "currentPath");
         int Index() => (int)Field(monster, "pathIndex");
@@ -194,6 +209,8 @@ public class BattleTests
         Assert.Equal(index, Index());
         monster.Sync(State(-3, 3));
         Assert.Equal((V(-3, 3), 0), (Path()[^1], Index()));
+        w.Wait(() => Index() == Path().Count && !animator.GetBool("Run"));
         UnityEngine.Object.Destroy(grid.gameObject);
+        UnityEngine.Object.Destroy(animator.gameObject);
     }
 }

@@ -260,13 +260,16 @@ public class MatchTests
         Spawned(w);
         Assert.Equal((ClientStateEnum.RoomFight, 3, 2), (Cache.ClientState, Dic("weapon").Count, Dic("role").Count));
 
-        // Already there: the same roles are resynced, and the server's states reach them again.
+        // Already there: the same roles are resynced, a monster missing here comes back beside the others,
+        // and the server's states reach the roles again.
         GameObject[] roles = Dic("role").Values.ToArray();
         GameObject other = Dic("role")[d.peerUid];
         d.Offline();
         d.Send(CMD.SndRoleState, 0, 5, 3);
         d.Await(CMD.NtfSyncRole, m => m.ntfSyncRole.roleStates[1].pos.x == 5);
+        FightMgr.Instance.RemoveMonster(Dic("monster")[1].GetComponent<SyncMonster>());
         AskState();
+        w.Wait(() => Dic("monster").Count == 3);
         void At(float y) => w.Wait(() => Vector2.Distance(other.transform.position, new Vector2(5, y)) < 0.2f);
         At(3);
         Assert.Equal(roles, Dic("role").Values.ToArray());

@@ -142,8 +142,6 @@ public class PartsTests
     public void MessageShowsInItsColourThenFadesAndClears()
     {
         Text text = world.Find("PopupMessage/messageText").GetComponent<Text>();
-        world.Wait(() => text.text == ""); // an earlier message's fade would clear this one
-        Player.Run(2.1f);
         MessageManager.Instance.ShowMessage("parts", Color.green);
         Assert.Equal(("parts", Color.green), (text.text, text.color));
         Player.Run(0.7f);

@@ -1,7 +1,7 @@
 /*
  * Stand-in of Windows' Comdlg32.dll file dialog, for WindowDll.GetOpenFileName. No dialog is shown:
  * the user's pick is the path in the environment variable COMDLG32_PICK. Without one the dialog
- * counts as cancelled.
+ * counts as cancelled; a path that does not fit the caller's buffer fails, as on Windows.
  */
 #include <stdlib.h>
 #include <string.h>
@@ -23,11 +23,10 @@ struct OpenFileName
 int GetOpenFileName(struct OpenFileName *ofn)
 {
     const char *pick = getenv("COMDLG32_PICK");
-    if (pick == NULL || *pick == '\0' || ofn->file == NULL || ofn->maxFile < 1)
+    if (pick == NULL || *pick == '\0' || ofn->file == NULL || strlen(pick) >= (size_t)ofn->maxFile)
     {
         return 0;
     }
-    strncpy(ofn->file, pick, ofn->maxFile - 1);
-    ofn->file[ofn->maxFile - 1] = '\0';
+    strcpy(ofn->file, pick);
     return 1;
 }

@@ -283,6 +283,7 @@ namespace UnityEngine
         public void CancelInvoke() => Player.invokes.ForEach(t => t.done |= t.owner == this);
         public void CancelInvoke(string methodName) => Player.invokes.ForEach(t => t.done |= t.owner == this && t.method == methodName);
         public Coroutine StartCoroutine(IEnumerator routine) => Player.StartRoutine(this, routine);
+        public void StopAllCoroutines() => Player.routines.ForEach(r => r.done |= r.owner == this);
     }
 
     // World position = parent's position + localPosition; right is a stored direction.
@@ -346,5 +347,8 @@ namespace UnityEngine
         }
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+
+        // The children become roots, keeping their world positions.
+        public void DetachChildren() => children.ToArray().ToList().ForEach(c => c.SetParent(null));
     }
 }

@@ -53,7 +53,7 @@ namespace UnityEngine.Networking
         public static Texture2D GetContent(UnityWebRequest www) => new Texture2D { bytes = www.downloadHandler.data };
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -102,6 +102,12 @@ namespace UnityEngine.Networking
                 down = 1;
                 done = true;
             });
+        }
+
+        // The managed stand-in holds no native buffers; the downloaded bytes go with the handler.
+        public void Dispose()
+        {
+            downloadHandler = null;
         }
     }
 

@@ -36,6 +36,7 @@ using UnityEngine.UI;
         {
             messageText.text = message;
             messageText.color = color;
+            StopAllCoroutines();
             StartCoroutine(FadeOutMessage());
         }
 
