@@ -128,10 +128,11 @@ public class SyncMonster : MonoBehaviour
             return;
         }
 
-        // The out argument replaces vectorList with a new list each call.
+        // The out argument replaces vectorList with a new list each call, an empty one when no path
+        // is found; the walk in progress then goes on.
         AStarMgr.Instance.FindVector2List(transform.position, monsterState.endPos.ToVector2(), out vectorList);
 
-        if (!PathsAreEqual(currentPath, vectorList))
+        if (vectorList.Count > 0 && !PathsAreEqual(currentPath, vectorList))
         {
             // Prepending the current position makes index 0 the spot where the monster already
             // stands. It is reached at once and the walk moves on to the real route.

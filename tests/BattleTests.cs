@@ -209,6 +209,8 @@ public class BattleTests
         Assert.Equal(index, Index());
         monster.Sync(State(-3, 3));
         Assert.Equal((V(-3, 3), 0), (Path()[^1], Index()));
+        monster.Sync(State(0, 1)); // on the wall: no path
+        Assert.Equal(V(-3, 3), Path()[^1]);
         w.Wait(() => Index() == Path().Count && !animator.GetBool("Run"));
         UnityEngine.Object.Destroy(grid.gameObject);
         UnityEngine.Object.Destroy(animator.gameObject);
