@@ -349,6 +349,6 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         // The children become roots, keeping their world positions.
-        public void DetachChildren() => children.ToArray().ToList().ForEach(c => c.SetParent(null));
+        public void DetachChildren() => children.ToList().ForEach(c => c.SetParent(null));
     }
 }
