@@ -16,7 +16,7 @@ public class CacheSvc : SvcRoot<CacheSvc>
 
     public ClientStateEnum ClientState { get; set; }
 
-    public long FirendChat { get; set; }
+    public long FriendChat { get; set; }
     public Friends[] friendsList { get; set; }
     public Protocol.Body.UserTask[] TaskList { get; set; }
     public Bag bag { get; set; }

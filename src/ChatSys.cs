@@ -39,8 +39,8 @@ public class ChatSys : SysRoot<ChatSys>
     private void RspChatMessage(Msg msg)
     {
 
-        // The key uses the cached FirendChat uid, not anything in the reply.
-        var chatId = CreateChatKey(cacheSvc.UId,cacheSvc.FirendChat);
+        // The key uses the cached FriendChat uid, not anything in the reply.
+        var chatId = CreateChatKey(cacheSvc.UId,cacheSvc.FriendChat);
 
         cacheSvc.ChatList[chatId] = msg.rspChatMessage.chatList;
 

@@ -35,7 +35,7 @@ public class ChatUI : UIRoot
         Text.text = "";
 
         RefreshChatList();
-        MonoSingleton<ChatSys>.Instance.RequestChatHistory(cacheSvc.FirendChat);
+        MonoSingleton<ChatSys>.Instance.RequestChatHistory(cacheSvc.FriendChat);
     }
 
     private void Update()
@@ -57,7 +57,7 @@ public class ChatUI : UIRoot
             chatMessage = new ChatMessage
             {
                 SendUID = cacheSvc.UId,
-                ReceiverUID = cacheSvc.FirendChat,
+                ReceiverUID = cacheSvc.FriendChat,
                 Message = Text.text,
                 Timestamp = DateTime.Now
             }
@@ -78,7 +78,7 @@ public class ChatUI : UIRoot
 
         loadedMessages.Clear(); // 清除源数据
 
-        var chatKey = MonoSingleton<ChatSys>.Instance.CreateChatKey(cacheSvc.UId, cacheSvc.FirendChat);
+        var chatKey = MonoSingleton<ChatSys>.Instance.CreateChatKey(cacheSvc.UId, cacheSvc.FriendChat);
         if (cacheSvc.ChatList.TryGetValue(chatKey, out var chatArray))
         {
             foreach (var chatMessage in chatArray)
@@ -93,7 +93,7 @@ public class ChatUI : UIRoot
 
     private void AddNewMessages()
     {
-        var chatKey = MonoSingleton<ChatSys>.Instance.CreateChatKey(cacheSvc.UId, cacheSvc.FirendChat);
+        var chatKey = MonoSingleton<ChatSys>.Instance.CreateChatKey(cacheSvc.UId, cacheSvc.FriendChat);
 
         if (cacheSvc.ChatList.TryGetValue(chatKey, out var chatArray))
         {

@@ -9,10 +9,10 @@ public class FriendSys : SysRoot<FriendSys>
 	public override void Init()
 	{
 		base.Init();
-		netSvc.AddMsgHandle(CMD.RspGetUserFriends, RspFriedns);
+		netSvc.AddMsgHandle(CMD.RspGetUserFriends, RspFriends);
 	}
 
-	private void RspFriedns(Msg msg)
+	private void RspFriends(Msg msg)
 	{
 		if (msg.rspFriedns.FriendsList.Length == 0)
 		{

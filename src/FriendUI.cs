@@ -25,8 +25,8 @@ public class FriendUI : UIRoot
     {
         btn_close.onClick.AddListener(OnBtnCloseClick);
         UId.text = "";
-        btn_add.onClick.AddListener(OnAddCllick);
-        btn_request.onClick.AddListener(OnRequestCllick);
+        btn_add.onClick.AddListener(OnAddClick);
+        btn_request.onClick.AddListener(OnRequestClick);
         MonoSingleton<FriendSys>.Instance.FriendsListUpdated += RefreshFriendList;
     }
 
@@ -35,7 +35,7 @@ public class FriendUI : UIRoot
         MonoSingleton<UIMgr>.Instance.SwitchUI<LobbyUI>();
     }
 
-    private void OnAddCllick()
+    private void OnAddClick()
     {
         if (UId.text == "")
         {
@@ -69,7 +69,7 @@ public class FriendUI : UIRoot
         RefreshFriendList();
     }
 
-    private void OnRequestCllick()
+    private void OnRequestClick()
     {
         MonoSingleton<UIMgr>.Instance.SwitchUI<NotUI>();
     }
@@ -144,7 +144,7 @@ public class FriendUI : UIRoot
 
     private void OnChatButtonClick(Friends friend)
     {
-        cacheSvc.FirendChat = friend.FriendUId;
+        cacheSvc.FriendChat = friend.FriendUId;
         MonoSingleton<UIMgr>.Instance.SwitchUI<ChatUI>();
     }
 

@@ -107,7 +107,7 @@ public class LoadSys : SysRoot<LoadSys>
         CancelInvoke("SendPrgToServer");
     }
 
-    public void ReconnectStatrLoad(RoleState[] roleObjects, WeaponObject[] weaponObjects, MonsterState[] monsterStates)
+    public void ReconnectStartLoad(RoleState[] roleObjects, WeaponObject[] weaponObjects, MonsterState[] monsterStates)
     {
         loadComplete = op =>
         {

@@ -40,7 +40,7 @@ public class NetSvc : SvcRoot<NetSvc>
     {
         get { return client?.clientSession?.IsConnected(); }
     }
-    private int pindId = 0;
+    private int pingId = 0;
     private Dictionary<int, System.DateTime> pingDic = new Dictionary<int, System.DateTime>();
     void ReqPing()
     {
@@ -49,7 +49,7 @@ public class NetSvc : SvcRoot<NetSvc>
             cmd = CMD.ReqPing,
             reqPing = new ReqPing
             {
-                pid = ++pindId,
+                pid = ++pingId,
                 uid = MonoSingleton<CacheSvc>.Instance.UId
             }
         };
@@ -68,7 +68,7 @@ public class NetSvc : SvcRoot<NetSvc>
                 return;
             }
         }
-        pingDic.Add(pindId, System.DateTime.Now);
+        pingDic.Add(pingId, System.DateTime.Now);
     }
 
     void RspPing(Msg msg)
@@ -240,7 +240,7 @@ public class NetSvc : SvcRoot<NetSvc>
                 cacheSvc.RoomId = rsp.roomFightState.roomId;
                 cacheSvc.UserArr = rsp.roomFightState.userArr;
                 MonoSingleton<UIMgr>.Instance.SwitchUI<LoadUI>();
-                MonoSingleton<LoadSys>.Instance.ReconnectStatrLoad(rsp.roomFightState.roleStateArr, rsp.roomFightState.weaponObjectArr, rsp.roomFightState.monsterStateArr);
+                MonoSingleton<LoadSys>.Instance.ReconnectStartLoad(rsp.roomFightState.roleStateArr, rsp.roomFightState.weaponObjectArr, rsp.roomFightState.monsterStateArr);
             }
             else
             {
