@@ -96,12 +96,12 @@ public class BagUI : UIRoot
 		// 实例化任务项并设置文本
 		foreach (var item in itemList)
 		{
-			GameObject _TaskItem = GameObject.Instantiate(TaskItemPrefab, contentTransform);
-			var itemUI = _TaskItem.GetComponent<ItemUI>();
+			GameObject itemObj = GameObject.Instantiate(TaskItemPrefab, contentTransform);
+			var itemUI = itemObj.GetComponent<ItemUI>();
 			itemUI.SetItem(item);
 
 			// 添加拖拽处理组件
-			var dragHandler = _TaskItem.AddComponent<ItemDragHandler>();
+			var dragHandler = itemObj.AddComponent<ItemDragHandler>();
 			dragHandler.OnItemDropped += OnItemDropped;
 		}
 

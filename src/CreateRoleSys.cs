@@ -17,18 +17,18 @@ public class CreateRoleSys : SysRoot<CreateRoleSys>
 
     private void RspCreateRole(Msg msg)
     {
-        var userObj = msg.rspCreateRole;
-        if (userObj.createRoleEnum == CreateRoleEnum.Success)
+        var rsp = msg.rspCreateRole;
+        if (rsp.createRoleEnum == CreateRoleEnum.Success)
         {
 
-            cacheSvc.UpdateUser(userObj.user);
+            cacheSvc.UpdateUser(rsp.user);
             UIMgr.Instance.SwitchUI<LobbyUI>();
 
 
         }
         else
         {
-            this.Warn("创建角色失败："+userObj.error);
+            this.Warn("创建角色失败："+rsp.error);
         }
     }
 }

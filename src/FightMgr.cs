@@ -136,17 +136,17 @@ public class FightMgr : MonoBehaviour
         }
     }
 
-    public void ReconnectSyncRole(RoleState[] roleObjects)
+    public void ReconnectSyncRole(RoleState[] roleStates)
     {
-        foreach (RoleState roleObject in roleObjects)
+        foreach (RoleState roleState in roleStates)
         {
-            if (roleDic.ContainsKey(roleObject.uid))
+            if (roleDic.ContainsKey(roleState.uid))
             {
-                UpdateRole(roleObject);
+                UpdateRole(roleState);
             }
             else
             {
-                SpawnRole(roleObject);
+                SpawnRole(roleState);
             }
         }
     }
@@ -161,17 +161,17 @@ public class FightMgr : MonoBehaviour
             }
         }
     }
-    public void ReconnectSyncMonster(MonsterState[] monsterObjects)
+    public void ReconnectSyncMonster(MonsterState[] monsterStates)
     {
-        foreach (MonsterState monsterObject in monsterObjects)
+        foreach (MonsterState monsterState in monsterStates)
         {
-            if (monsterDic.ContainsKey(monsterObject.id))
+            if (monsterDic.ContainsKey(monsterState.id))
             {
-                UpdateMonster(monsterObject);
+                UpdateMonster(monsterState);
             }
             else
             {
-                SpawnMonster(monsterObjects);
+                SpawnMonster(monsterStates);
                 break;
             }
         }

@@ -76,11 +76,11 @@ public class FightSys : SysRoot<FightSys>
     /// Full rebuild: the fight screen and FightMgr come first, then all objects are spawned, and
     /// only then does SndEnterRoom go out.
     /// </summary>
-    public void ReconnectStartGame(RoleState[] roleObjects , WeaponObject[]weaponObjects , MonsterState[] monsterStates)
+    public void ReconnectStartGame(RoleState[] roleStates , WeaponObject[]weaponObjects , MonsterState[] monsterStates)
     {
 
         StartGame();
-        fightMgr.SpawnRole(roleObjects);
+        fightMgr.SpawnRole(roleStates);
 
         fightMgr.SpawnWeapon(weaponObjects);
 
@@ -93,10 +93,10 @@ public class FightSys : SysRoot<FightSys>
     /// <summary>
     /// Resyncs an already running fight through the existing fightMgr, without calling StartGame.
     /// </summary>
-    public void ReconnectSyncRole(RoleState[] roleObjects, WeaponObject[] weaponObjects, MonsterState[] monsterStates)
+    public void ReconnectSyncRole(RoleState[] roleStates, WeaponObject[] weaponObjects, MonsterState[] monsterStates)
     {
 
-        fightMgr.ReconnectSyncRole(roleObjects);
+        fightMgr.ReconnectSyncRole(roleStates);
 
         fightMgr.ReconnectSyncWeapon(weaponObjects);
         fightMgr.ReconnectSyncMonster(monsterStates);

@@ -107,11 +107,11 @@ public class LoadSys : SysRoot<LoadSys>
         CancelInvoke("SendPrgToServer");
     }
 
-    public void ReconnectStartLoad(RoleState[] roleObjects, WeaponObject[] weaponObjects, MonsterState[] monsterStates)
+    public void ReconnectStartLoad(RoleState[] roleStates, WeaponObject[] weaponObjects, MonsterState[] monsterStates)
     {
         loadComplete = op =>
         {
-            MonoSingleton<FightSys>.Instance.ReconnectStartGame(roleObjects, weaponObjects, monsterStates);
+            MonoSingleton<FightSys>.Instance.ReconnectStartGame(roleStates, weaponObjects, monsterStates);
             MonoSingleton<UIMgr>.Instance.SwitchUI<FightUI>();
         };
         StartCoroutine(loadGameSceneTask(true));

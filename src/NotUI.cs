@@ -14,7 +14,7 @@ public class NotUI : UIRoot
 
     void Start()
     {
-        MonoSingleton<NotSys>.Instance.FriendsNotListUpdated += RefreshFriendList;
+        MonoSingleton<NotSys>.Instance.FriendsNotListUpdated += RefreshRequestList;
         btn_close.onClick.AddListener(OnBtnCloseClick);
     }
 
@@ -47,12 +47,12 @@ public class NotUI : UIRoot
     {
         if (Panel.activeSelf && !isDisplayed)
         {
-            DisplayFriends();
+            DisplayRequests();
             isDisplayed = true;
         }
     }
 
-    void DisplayFriends()
+    void DisplayRequests()
     {
         if (MonoSingleton<CacheSvc>.Instance.FriendRequests != null)
         {
@@ -97,7 +97,7 @@ public class NotUI : UIRoot
         Destroy(requestItem);
     }
 
-    void RefreshFriendList()
+    void RefreshRequestList()
     {
         isDisplayed = false;
     }

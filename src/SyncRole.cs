@@ -21,7 +21,7 @@ public class SyncRole : MonoBehaviour
     /// Set by Sync when an aim point arrives and cleared once Aim applies it, so the weapon is
     /// re-aimed once per message.
     /// </summary>
-    private bool animChange;
+    private bool aimChange;
 
     private Animator animator;
 
@@ -83,7 +83,7 @@ public class SyncRole : MonoBehaviour
         if (roleState.mousePos != null)
         {
             remoteMousePos = roleState.mousePos.ToVector2();
-            animChange = true;
+            aimChange = true;
         }
 
     }
@@ -91,7 +91,7 @@ public class SyncRole : MonoBehaviour
     private void Aim(Vector2 mousePos)
     {
 
-        if (animChange)
+        if (aimChange)
         {
             var tempPos = (Vector3)mousePos;
             tempPos.z = 0f;
@@ -109,7 +109,7 @@ public class SyncRole : MonoBehaviour
                 weaponRoot.localScale = new Vector3(1, 1, 1);
             }
 
-            animChange = false;
+            aimChange = false;
         }
 
     }

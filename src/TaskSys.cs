@@ -36,7 +36,7 @@ public class TaskSys : SysRoot<TaskSys>
         });
     }
 
-    public void TaskDataChange(long uid, string description)
+    public void TaskDataChange(long uid, string taskType)
     {
         netSvc.SendMsg(new Msg
         {
@@ -44,7 +44,7 @@ public class TaskSys : SysRoot<TaskSys>
             reqChangeTaskDatas = new ReqChangeTaskDatas
             {
                 UId = uid,
-                TaskType = description
+                TaskType = taskType
             }
         }); 
     }
