@@ -193,8 +193,6 @@ public class FightMgr : MonoBehaviour
         }
         if (weaponDic.TryGetValue(weaponId, out GameObject weaponToRemove))
         {
-            Weapon weaponComponent = weaponToRemove.GetComponent<Weapon>();
-
             // 确保这里是在设置完武器后删除武器对象
             Destroy(weaponToRemove);
             weaponDic.Remove(weaponId);

@@ -113,20 +113,17 @@ public class FightSys : SysRoot<FightSys>
 
     private void RspWeaponFire(Msg msg)
     {
-        var rspWeaponFire = msg.rspWeaponFire;
-        fightMgr.RspWeaponFire(rspWeaponFire);
+        fightMgr.RspWeaponFire(msg.rspWeaponFire);
     }
 
     private void NtfMonsterHit(Msg msg)
     {
-        var ntfMonsterHit = msg.ntfMonsterHit;
-        fightMgr.NtfMonsterHit(ntfMonsterHit.monsterState);
+        fightMgr.NtfMonsterHit(msg.ntfMonsterHit.monsterState);
     }
 
     private void NtfBulletState(Msg msg)
     {
-        var ntfBulletState = msg.ntfBulletState;
-        fightMgr.NtfBulletState(ntfBulletState);
+        fightMgr.NtfBulletState(msg.ntfBulletState);
     }
 
     private void RspExitBattle(Msg msg)

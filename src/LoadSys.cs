@@ -51,7 +51,7 @@ public class LoadSys : SysRoot<LoadSys>
         operation = SceneManager.LoadSceneAsync("GameScene");
         operation.allowSceneActivation = false;
 
-        operation.completed += Operation_completed; ;
+        operation.completed += Operation_completed;
         while (!operation.isDone)
         {
             if(operation.progress >= .89f)

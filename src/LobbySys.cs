@@ -52,8 +52,7 @@ public class LobbySys : SysRoot<LobbySys>
 
     private void NtfConfirm(Msg msg)
     {
-        NtfConfirm ntf = msg.ntfConfirm;
-        lobbyUI.UpdateConfirm(ntf.confirmArr);
+        lobbyUI.UpdateConfirm(msg.ntfConfirm.confirmArr);
     }
 
     private void NtfStartLoad(Msg msg)

@@ -214,7 +214,7 @@ public class LobbyUI : UIRoot
         void OnFailed(string error)
         {
         }
-        text_confirmCount.text = $"0/2";
+        text_confirmCount.text = "0/2";
     }
     /// <summary>
     /// 准备取消
@@ -227,7 +227,7 @@ public class LobbyUI : UIRoot
 
     public void UpdateConfirm(bool[] confirmArr)
     {
-        text_confirmCount.text = $"{confirmArr.Where(p => p).ToArray().Length}/2";
+        text_confirmCount.text = $"{confirmArr.Count(p => p)}/2";
     }
 
     public void ResetUI()

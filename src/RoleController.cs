@@ -116,8 +116,6 @@ public class RoleController : MonoBehaviour
     {
         if (isStateChanged || MouseChange)
         {
-            var dir = weaponRoot.right;
-
             NetSvc.Instance.SendMsg(new Msg()
             {
                 cmd = CMD.SndRoleState,
@@ -201,9 +199,6 @@ public class RoleController : MonoBehaviour
         // button does not retry.
         if (Input.GetMouseButton(0) && currentWeaponGO != null && hasFired == false)
         {
-          
-            Vector2 fireDirection = (currentMouse - transform.position).normalized;
-
             var mousePos = Input.mousePosition;
             mousePos = Camera.main.ScreenToWorldPoint(mousePos);
             mousePos.z = 0f;

@@ -59,7 +59,7 @@ public class SyncMonster : MonoBehaviour
             // covers 0.03 units per step.
             transform.position = Vector3.MoveTowards(transform.position, targetPosition, Time.fixedDeltaTime * 1.5f);
 
-            Vector2 currentPosition = (Vector2)transform.position;
+            Vector2 currentPosition = transform.position;
             Vector2 directionToTarget = (targetPosition - currentPosition).normalized;
 
             // A direction with x exactly 0 leaves the current facing unchanged.

@@ -46,8 +46,8 @@ public class WeaponRoot : MonoBehaviour
                     uid = MonoSingleton<CacheSvc>.Instance.UId,
                     roomId = MonoSingleton<CacheSvc>.Instance.RoomId,
                     weaponId = this.weaponCfg.assetId,
-                    startPos = new Vector2(firePoint.position.x, firePoint.position.y).ToNetVector2(),
-                    endPos = new Vector2(endPos.x, endPos.y).ToNetVector2(),
+                    startPos = firePoint.position.ToNetVector2(),
+                    endPos = endPos.ToNetVector2(),
                 }
             });
             fireCounter = 0;

@@ -15,8 +15,7 @@ namespace Assets.Scripts._02Sys
         }
         private void RspBag(Protocol.Msg msg)
         {
-            Protocol.Body.RspGetBag rspBag = msg.rspBag;
-            cacheSvc.bag = rspBag.bag;
+            cacheSvc.bag = msg.rspBag.bag;
             BagListUpdated?.Invoke();
         }
     }
